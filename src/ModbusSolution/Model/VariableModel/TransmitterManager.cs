@@ -224,7 +224,7 @@ namespace ModbusSolution.Model.VariableModel
         private bool searchTransmitters(CancellationToken token)
         {
             bool transmitterIsFound = false;
-            List<ExchangeSpeed> speeds = new List<ExchangeSpeed>();
+            List<BaudRate> speeds = new List<BaudRate>();
             List<ParityEnum> parities = new List<ParityEnum>();
             speeds.AddRange(settings.Speeds);
             parities.AddRange(settings.Parity);
@@ -357,6 +357,8 @@ namespace ModbusSolution.Model.VariableModel
                             // restore them.
                             var currentTransmitter = new Transmitter(serialPort, address, intSpeed, intParity, id, serialNumber, floatFmt,
                                                         statusLogger, responseLogger, Convert.ToUInt16(subModel));
+
+                            ((ICollection<Transmitter>)connectedTransmitters).Add(currentTransmitter);
 
                             if (TransmitterFound != null)
                             {
@@ -517,7 +519,7 @@ namespace ModbusSolution.Model.VariableModel
         }
 
         /// <summary>
-        /// Reads 0x10 registers from 0x0010 and accepts only a reply of exactly 24 bytes. A thrown
+        /// Reads 12 registers from 0x0010 and accepts only a reply of exactly 24 bytes. A thrown
         /// send aborts the whole search as a ModelException, unlike the model probe, which swallows
         /// failures. Returns true if at least one identification variable's type parsed and its
         /// value was stored.
@@ -525,7 +527,7 @@ namespace ModbusSolution.Model.VariableModel
         private bool tryToGetIdentVariables(byte address)
         {
             bool result = false;
-            IModbusCommand modbusCmd = new ModbusCommand(3, CommandSendingMode.Easy, 0x0010, 0x10, address);
+            IModbusCommand modbusCmd = new ModbusCommand(3, CommandSendingMode.Easy, 0x0010, 12, address);
 
             try
             {
@@ -872,11 +874,11 @@ namespace ModbusSolution.Model.VariableModel
             switch (parity)
             {
                 case ParityEnum.ODD:
-                    return 2;
+                    return 1;
                 case ParityEnum.NONE:
                     return 0;
                 case ParityEnum.EVEN:
-                    return 1;
+                    return 2;
             }
 
             throw new HardwareException("Wrong Parity of serialPort");

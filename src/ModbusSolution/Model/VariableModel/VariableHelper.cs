@@ -674,28 +674,28 @@ namespace ModbusSolution.Model.VariableModel
     {
       //additionalDelay - дополнительная задержка в секунду.
       additionalDelay /= (uint)1000;
-      // additionalDelay has already been divided by 1000 with integer truncation (2500 becomes 2,
-      // 999 becomes 0), and that value is what the method returns. Speeds other than the six
-      // listed throw ModelException.
+      // additionalDelay is divided by 1000 with integer truncation (2500 becomes 2, 999 becomes
+      // 0), then each speed adds its own figure and rounds up; that sum is returned. Speeds other
+      // than the six listed throw ModelException.
       switch (speed)
       {
         case ExchangeSpeed.B_1200:
-          Math.Ceiling(280000.0 / 1200 + additionalDelay);
+          additionalDelay = (uint)Math.Ceiling(280000.0 / 1200 + additionalDelay);
           break;
         case ExchangeSpeed.B_2400:
-          Math.Ceiling(280000.0 / 2400 + additionalDelay);
+          additionalDelay = (uint)Math.Ceiling(280000.0 / 2400 + additionalDelay);
           break;
         case ExchangeSpeed.B_4800:
-          Math.Ceiling(280000.0 / 4800 + additionalDelay);
+          additionalDelay = (uint)Math.Ceiling(280000.0 / 4800 + additionalDelay);
           break;
         case ExchangeSpeed.B_9600:
-          Math.Ceiling(280000.0 / 9600 + additionalDelay);
+          additionalDelay = (uint)Math.Ceiling(280000.0 / 9600 + additionalDelay);
           break;
         case ExchangeSpeed.B_19200:
-          Math.Ceiling(280000.0 / 19200 + additionalDelay);
+          additionalDelay = (uint)Math.Ceiling(280000.0 / 19200 + additionalDelay);
           break;
         case ExchangeSpeed.B_38400:
-          Math.Ceiling(28000.0 / 38400 + additionalDelay);
+          additionalDelay = (uint)Math.Ceiling(28000.0 / 38400 + additionalDelay);
           break;
         default:
           throw new ModelException("Unknown type of speed");

@@ -4,7 +4,7 @@
  * raises the ContractHelper failure event and throws ContractException only when that event
  * returns a message.
  */
-using System.Diagnostics.Contracts.Internal;
+using System.Runtime.CompilerServices;
 using System.Reflection;
 using System.Runtime.ConstrainedExecution;
 using System.Runtime.Serialization;
