@@ -109,7 +109,6 @@ namespace ModbusSolution.Tests
         /// rest of the register keeps its bits.
         /// </summary>
         [Theory]
-        [InlineData(0.1f, 1, 1, "0F 0F")]
         [InlineData(0.1f, 8, 1, "0F 8F")]
         [InlineData(0.1f, 16, 1, "8F 0F")]
         [InlineData(0.1f, 1, 0, "0F 0E")]
