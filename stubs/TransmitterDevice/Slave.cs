@@ -72,14 +72,14 @@ namespace TransmitterDevice
         /// </summary>
         public byte[] Handle(byte function, byte[] data)
         {
-            ushort start = (ushort)((data[0] << 8) | data[1]);
-            ushort count = function == 6 ? (ushort)1 : (ushort)((data[2] << 8) | data[3]);
-            Dictionary<ushort, ushort> registers = function == 4 ? this.input : this.holding;
-
             if (function != 3 && function != 4 && function != 6 && function != 16)
             {
                 return new byte[] { (byte)(function | 0x80), 1 };
             }
+
+            ushort start = (ushort)((data[0] << 8) | data[1]);
+            ushort count = function == 6 ? (ushort)1 : (ushort)((data[2] << 8) | data[3]);
+            Dictionary<ushort, ushort> registers = function == 4 ? this.input : this.holding;
 
             if (Enumerable.Range(start, count).Any(register => !registers.ContainsKey((ushort)register)))
             {
