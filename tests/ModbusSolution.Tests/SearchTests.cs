@@ -59,6 +59,7 @@ namespace ModbusSolution.Tests
             ModelException none = Assert.Throws<ModelException>(() => this.line.Search(20, 20, ParityEnum.NONE, BaudRate.Baud9600));
             Assert.Equal(Localization.strNoTransmittersFound, none.Message);
             Assert.Empty(this.line.Manager.ConnectedTransmitters);
+            Assert.Equal(Localization.strNoTransmittersFound, Assert.Throws<ModelException>(() => this.line.Search(255, 255, ParityEnum.NONE, BaudRate.Baud9600)).Message);
 
             ModelException reversed = Assert.Throws<ModelException>(() => this.line.Search(5, 1, ParityEnum.NONE, BaudRate.Baud9600));
             Assert.Equal(Localization.strWrongAddressRange, reversed.Message);

@@ -31,6 +31,7 @@ namespace ModbusSolution.Tests
         [InlineData(ModbusType.UShortToFloatBasedOnNomDiameter, 1f, "1", "0,1,2,3", "04 E2", 1250f)]
         [InlineData(ModbusType.String, 2f, "1", "0,1,2,3", "20 20 42 41", "AB  ")]
         [InlineData(ModbusType.Byte, 0.5f, "1", "0,1,2,3", "2A", (byte)42)]
+        [InlineData(ModbusType.ByteToFloat, 0.5f, "0.5", "0,1,2,3", "0B", 5.5f)]
         [InlineData(ModbusType.Enum, 0.5f, "1", "0,1,2,3", "03", (byte)3)]
         [InlineData(ModbusType.Enum, 1f, "1", "0,1,2,3", "03 00", (ushort)3)]
         [InlineData(ModbusType.Enum, 2f, "1", "2,3,0,1", "00 00 05 00", 5u)]
@@ -47,12 +48,8 @@ namespace ModbusSolution.Tests
         [Fact]
         public void ConversionsRefuseWhatTheyDoNotKnow()
         {
-            Variable variable = new Variable { TypeInfo = ModbusType.ByteToFloat, CountOfRegisters = 0.5f, Factor = "0.5" };
+            Variable variable = new Variable { TypeInfo = ModbusType.Enum, CountOfRegisters = 3, Factor = "0.5" };
 
-            Assert.Equal(5f, VariableHelper.BytesToValue(Bytes("0A"), variable, "0,1,2,3"));
-            Assert.Throws<ModelException>(() => VariableHelper.ValueToBytes(5f, variable, "0,1,2,3"));
-            variable.TypeInfo = ModbusType.Enum;
-            variable.CountOfRegisters = 3;
             Assert.Throws<ModelException>(() => VariableHelper.BytesToValue(new byte[6], variable, "0,1,2,3"));
             variable.TypeInfo = (ModbusType)99;
             Assert.Equal(string.Format(Localization.strUnknownType, (ModbusType)99), Assert.Throws<ModelException>(() => VariableHelper.BytesToValue(new byte[4], variable, "0,1,2,3")).Message);
@@ -102,6 +99,7 @@ namespace ModbusSolution.Tests
             Assert.Equal(Bytes("12 34"), VariableHelper.FindFactoryVariableValue(new Variable { RegisterAddress = "0100", CountOfRegisters = 1 }, reply));
             Assert.Equal(Bytes("12"), VariableHelper.FindFactoryVariableValue(new Variable { RegisterAddress = "0100", CountOfRegisters = 0.5f, ValueOffSet = 2 }, reply));
             Assert.Equal(Bytes("03"), VariableHelper.FindFactoryVariableValue(new Variable { RegisterAddress = "0100", CountOfRegisters = 0.25f, ValueOffSet = 2 }, reply));
+            Assert.Equal(Bytes("00 12 34 A7"), VariableHelper.FindFactoryVariableValue(new Variable { RegisterAddress = "0100", CountOfRegisters = 1.5f }, reply));
         }
 
         /// <summary>

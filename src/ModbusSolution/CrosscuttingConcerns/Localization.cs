@@ -17,7 +17,7 @@ namespace ModbusSolution.CrosscuttingConcerns
         /// <summary>{0}: the error of the identification read.</summary>
         public const string strErrorDuringSearchingDevices = "Ошибка при поиске устройств: {0}";
 
-        /// <summary>{0}: the variables or the hardware error, {1}: the hardware error or the exception.</summary>
+        /// <summary>{0}: the variables, {1}: the hardware error.</summary>
         public const string strErrorDuringWritingDataToDevice = "Ошибка при записи данных в устройство: {0}. {1}";
 
         /// <summary>{0}: the variable named first.</summary>

@@ -1075,8 +1075,7 @@ namespace ModbusSolution.Model.VariableModel
         /// Copies a reply into the specification image, then extracts and decodes each listed
         /// variable from a fresh array of the whole image. A variable therefore reflects every
         /// block read so far, not only this reply. Any exception during extraction, enum resolution
-        /// or decoding ends the loop without rethrowing, so the variables after the failing one
-        /// keep their previous values.
+        /// or decoding ends the loop and is rethrown to the caller, before any update event.
         /// </summary>
         private void ParceBytes(IModbusCommand command, List<Variable> variables)
         {
@@ -1109,14 +1108,15 @@ namespace ModbusSolution.Model.VariableModel
                 }
                 catch
                 {
-                    return;
+                    throw;
                 }
             }
         }
 
         /// <summary>
         /// Follows the same steps as ParceBytes against the process image. Enum items also come
-        /// from the regular list, and the first failing variable likewise stops the loop silently.
+        /// from the regular list, and the first failing variable likewise ends the loop and is
+        /// rethrown.
         /// </summary>
         private void ParceProcessBytes(IModbusCommand command, List<Variable> variables)
         {
@@ -1141,7 +1141,7 @@ namespace ModbusSolution.Model.VariableModel
                 }
                 catch
                 {
-                    return;
+                    throw;
                 }
             }
         }
@@ -1691,7 +1691,7 @@ namespace ModbusSolution.Model.VariableModel
             Contract.Requires<ArgumentNullException>(variablesToChange != null, Localization.strVariablesIsNull);
             Contract.Requires<ArgumentNullException>(valuesToWrite != null, Localization.strCountOfNamesOfVariablesToChangeAndCounOfvaluesToWriteNotCoincide);
             // All three checks throw ArgumentNullException, including the count mismatch.
-            Contract.Requires<ArgumentNullException>(variablesToChange.Count == valuesToWrite.Count, "Localization.strDiscrepancyCountVariableAndValues");
+            Contract.Requires<ArgumentNullException>(variablesToChange.Count == valuesToWrite.Count, Localization.strCountOfNamesOfVariablesToChangeAndCounOfvaluesToWriteNotCoincide);
 
             List<Variable> variables = this.specificationVariables;
             if (isFactoryWriting)
@@ -1886,7 +1886,7 @@ namespace ModbusSolution.Model.VariableModel
             // and neither image is updated.
             Contract.Requires<ArgumentNullException>(variablesToChange != null, Localization.strVariablesIsNull);
             Contract.Requires<ArgumentNullException>(valuesToWrite != null, Localization.strCountOfNamesOfVariablesToChangeAndCounOfvaluesToWriteNotCoincide);
-            Contract.Requires<ArgumentNullException>(variablesToChange.Count == valuesToWrite.Count, "Localization.strDiscrepancyCountVariableAndValues");
+            Contract.Requires<ArgumentNullException>(variablesToChange.Count == valuesToWrite.Count, Localization.strCountOfNamesOfVariablesToChangeAndCounOfvaluesToWriteNotCoincide);
 
             List<Variable> variables = this.specificationVariables;
 
@@ -1948,7 +1948,7 @@ namespace ModbusSolution.Model.VariableModel
             // multi-register write, so a group spanning several registers goes out in one request.
             Contract.Requires<ArgumentNullException>(variablesToChange != null, Localization.strVariablesIsNull);
             Contract.Requires<ArgumentNullException>(valuesToWrite != null, Localization.strCountOfNamesOfVariablesToChangeAndCounOfvaluesToWriteNotCoincide);
-            Contract.Requires<ArgumentNullException>(variablesToChange.Count == valuesToWrite.Count, "Localization.strDiscrepancyCountVariableAndValues");
+            Contract.Requires<ArgumentNullException>(variablesToChange.Count == valuesToWrite.Count, Localization.strCountOfNamesOfVariablesToChangeAndCounOfvaluesToWriteNotCoincide);
 
             List<Variable> variables = this.specificationVariables;
 
@@ -2146,7 +2146,7 @@ namespace ModbusSolution.Model.VariableModel
                 }
             }
 
-            if (dispirity != 0) // Получилось, что переменных больше, чем мы ищем, рвать шаблон, полетим за ошибкой
+            if (dispirity != 0 || allRelatedVariables.Count == 0) // Получилось, что переменных больше, чем мы ищем, рвать шаблон, полетим за ошибкой
             {
                 throw new ModelException(string.Format(Localization.strErrorDuringWritingRelatedVariables, firstVariable));
             }
@@ -2217,7 +2217,7 @@ namespace ModbusSolution.Model.VariableModel
                 }
                 catch (HardwareException ex)
                 {
-                    var modelEx = new ModelException(string.Format(Localization.strErrorDuringWritingDataToDevice, ex.Message, ex), ex);
+                    var modelEx = new ModelException(string.Format(Localization.strErrorDuringWritingDataToDevice, string.Join(", ", namesOfVariablesToChange), ex.Message, ex), ex);
 
                     if (ex.Data.Contains(true))
                     {
@@ -2413,8 +2413,8 @@ namespace ModbusSolution.Model.VariableModel
         /// <param name="enums"> Словарь перечислений </param>
         private void parseVariableEnumerationType(Variable variable, List<Enumeration> enums)
         {
-            // Any EnumType not found in the given list throws ModelException. ParceBytes swallows
-            // it, while ReadFactoryVariable and ParseEnumerations pass it on.
+            // Any EnumType not found in the given list throws ModelException. ParceBytes,
+            // ReadFactoryVariable and ParseEnumerations pass it on.
             Enumeration enumType = null;
             //// let's try to find variable in our list of types
             if (VariableHelper.TryParseEnumType(variable.EnumType, enums, out enumType))

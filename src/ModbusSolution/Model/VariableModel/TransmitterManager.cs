@@ -510,9 +510,9 @@ namespace ModbusSolution.Model.VariableModel
 
             List<byte> addresses = new List<byte>();
 
-            for (byte addr = settings.StartPoolAddress; addr <= settings.EndPoolAddress; addr++)
+            for (int addr = settings.StartPoolAddress; addr <= settings.EndPoolAddress; addr++)
             {
-                addresses.Add(addr);
+                addresses.Add((byte)addr);
             }
 
             return addresses;

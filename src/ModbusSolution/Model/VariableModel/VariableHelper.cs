@@ -408,6 +408,11 @@ namespace ModbusSolution.Model.VariableModel
             byte temp = Convert.ToByte(Convert.ToByte(value) / float.Parse(variable.Factor, new CultureInfo("en-US", false)));
             result = new byte[] { temp };
             break;
+          case ModbusType.ByteToFloat:
+            // Divides by Factor and rounds to the nearest byte, e.g. 5.0 with factor "0.5" gives
+            // 10.
+            result = new byte[] { Convert.ToByte(Convert.ToSingle(value) / float.Parse(variable.Factor, new CultureInfo("en-US", false))) };
+            break;
           case ModbusType.Float:
           case ModbusType.FloatToByte:
             // Float and FloatToByte share this path. After dividing by Factor, factory variables
@@ -572,8 +577,9 @@ namespace ModbusSolution.Model.VariableModel
 
     private static byte factoryGetPartiallyByteValue(Variable variable, byte[] responseData)
     {
-      // Uses the same selection rules as getPartiallyByteValue, except that the register is always
-      // the first one in responseData: byte 0 is its first byte and byte 1 its second.
+      // Uses the same selection rules as getPartiallyByteValue, except that registers count from
+      // the start of responseData: below one register, byte 0 is the first byte and byte 1 the
+      // second.
       byte result = 0;
 
       if (variable.CountOfRegisters < 1)
@@ -645,17 +651,18 @@ namespace ModbusSolution.Model.VariableModel
 
       else
       {
-        // The partial byte is read from responseData[0] regardless of how many whole registers
-        // precede it, and ValueOffSet is not used.
+        // The partial part sits in the register right after the whole ones, e.g. count 1.5 reads
+        // responseData[2], and ValueOffSet is not used.
         byte lengthOfPartiallyByte = Convert.ToByte((variable.CountOfRegisters % 1) * 100);
+        UInt16 addressOfRegisterWithPartiallyByte = Convert.ToUInt16(Math.Floor(variable.CountOfRegisters) * 2);
 
         if (lengthOfPartiallyByte == 50)
         {
-          result = responseData[0];
+          result = responseData[addressOfRegisterWithPartiallyByte + 0];
         }
         else if (lengthOfPartiallyByte == 25)
         {
-          result = responseData[0];
+          result = responseData[addressOfRegisterWithPartiallyByte + 0];
           result <<= 4;
           result >>= 4;
         }
