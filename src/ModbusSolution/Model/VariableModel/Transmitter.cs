@@ -4,11 +4,11 @@
  * each catalogue variable into a typed value, enumeration item and limits, and writes groups of
  * values back. Every bus exchange builds a ModbusCommand, sends it through the command sender,
  * sets IsCommunicating around the call and rewraps HardwareException as ModelException. Reads take
- * one path: a block from fragmentOfData or a variable's own address goes through
- * SetAdressForSingleRegister, then ParceBytes or ParceProcessBytes copy the response into an image
- * and decode the listed variables, and an update event fires. The variable and enumeration lists
- * are assigned from outside and must be set before any read, write or status check. Status checks
- * read the error and warning variables and turn them into the messages kept in TransmitterErrors.
+ * one path: a block from fragmentOfData or a variable's own address goes through SendReadCommand,
+ * then ParceBytes or ParceProcessBytes copy the response into an image and decode the listed
+ * variables, and an update event fires. The variable and enumeration lists are assigned from
+ * outside and must be set before any read, write or status check. Status checks read the error and
+ * warning variables and turn them into the messages kept in TransmitterErrors.
  */
 namespace ModbusSolution.Model.VariableModel
 {
@@ -179,22 +179,22 @@ namespace ModbusSolution.Model.VariableModel
             this.Submodel = submodel;
             // Starts empty, so TransmitterErrors is never null before the first status check.
             this.transmitterErrors = new List<string>();
-            string serialNum;
+            string modelName;
             // Looks up the model's display name. For a model missing from
             // DeviceModel.TransmitterModel the out value is null, and string.Format prints it as
             // empty.
-            DeviceModel.TransmitterModel.TryGetValue(model, out serialNum);
+            DeviceModel.TransmitterModel.TryGetValue(model, out modelName);
 
             // Models 300, 305, 390 and 360 add the serial number to the label. For example, speed
             // 9600, address 1 and serial 1234 give the speed, address, parity name and model name
             // joined by " - ", followed by " - №1234". Other models end after the model name.
             if (model == 300 || model == 305 || model == 390 || model == 360)
             {
-                this.identificationString = string.Format("{0} - {1} - {2} - {3} - №{4}", speed.ToString(), address, TransmitterManager.intToParityType(parity).ToString(), serialNum, serialNumber);
+                this.identificationString = string.Format("{0} - {1} - {2} - {3} - №{4}", speed.ToString(), address, TransmitterManager.intToParityType(parity).ToString(), modelName, serialNumber);
             }
             else
             {
-                this.identificationString = string.Format("{0} - {1} - {2} - {3}", speed.ToString(), address, TransmitterManager.intToParityType(parity).ToString(), serialNum);
+                this.identificationString = string.Format("{0} - {1} - {2} - {3}", speed.ToString(), address, TransmitterManager.intToParityType(parity).ToString(), modelName);
             }
             // Starts false. Only callers change it through the property.
             EnteredPasswordM360 = false;
@@ -206,24 +206,21 @@ namespace ModbusSolution.Model.VariableModel
             // Создание и заполнение массива int значений переменных из специф пространства
             specificationVariablesValues = new List<byte>(9000);
             // Со значением по умолчанию
-            IEnumerable<byte> addthis0 = Enumerable.Repeat<byte>(0, 9000);
             // 9000 bytes cover registers 0 to 4499. The highest table block, Mode001D at 0x1022
             // (register 4130) with 4 registers, fills bytes 8260 to 8267, so every table read
             // lands inside. A single read above register 4499 makes the indexer throw.
-            specificationVariablesValues.AddRange(addthis0);
+            specificationVariablesValues.AddRange(Enumerable.Repeat<byte>(0, 9000));
 
             processValues = new List<byte>(9000);
-            IEnumerable<byte> processValues0 = Enumerable.Repeat<byte>(0, 9000);
             // Same size as the specification image, because the function-4 blocks use addresses
             // just as high.
-            processValues.AddRange(processValues0);
+            processValues.AddRange(Enumerable.Repeat<byte>(0, 9000));
 
             factoryVariablesValues = new List<byte>(2000);
-            IEnumerable<byte> addthis = Enumerable.Repeat<byte>(0, 2000);
             // 2000 bytes cover registers 0 to 999. A factory write beyond that reaches the device
             // first, and then the list indexer throws ArgumentOutOfRangeException while mirroring
             // it.
-            factoryVariablesValues.AddRange(addthis);
+            factoryVariablesValues.AddRange(Enumerable.Repeat<byte>(0, 2000));
 
             FillDictionary();
         }
@@ -1053,9 +1050,7 @@ namespace ModbusSolution.Model.VariableModel
             // matches. The process lists built below pass such nulls on without checking.
             Contract.Requires<ArgumentNullException>(variableName != null, Localization.strVariableNameIsNull);
 
-            Variable variable = specificationVariables.Find(x => x.Name == variableName);
-
-            return variable;
+            return specificationVariables.Find(x => x.Name == variableName);
         }
         /// <summary>
         /// Resolves EnumTypeInfo for every catalogue variable that has an EnumType, against the
@@ -1075,7 +1070,7 @@ namespace ModbusSolution.Model.VariableModel
         /// Copies a reply into the specification image, then extracts and decodes each listed
         /// variable from a fresh array of the whole image. A variable therefore reflects every
         /// block read so far, not only this reply. Any exception during extraction, enum resolution
-        /// or decoding ends the loop and is rethrown to the caller, before any update event.
+        /// or decoding ends the loop and reaches the caller, before any update event.
         /// </summary>
         private void ParceBytes(IModbusCommand command, List<Variable> variables)
         {
@@ -1092,31 +1087,24 @@ namespace ModbusSolution.Model.VariableModel
 
             foreach (Variable variable in variables)
             {
-                try
+                // Enum types are resolved before decoding, because Enum and FloatToByte values are
+                // looked up through EnumTypeInfo inside parseVariableTypeAndValue.
+                byte[] valueArray = VariableHelper.FindVariableValue(variable, this.specificationVariablesValues.ToArray());
+                if (variable.EnumType != null)
                 {
-                    // Enum types are resolved before decoding, because Enum and FloatToByte values
-                    // are looked up through EnumTypeInfo inside parseVariableTypeAndValue.
-                    byte[] valueArray = VariableHelper.FindVariableValue(variable, this.specificationVariablesValues.ToArray());
-                    if (variable.EnumType != null)
-                    {
-                        this.parseVariableEnumerationType(variable, this.enumerations);
-                    }
+                    this.parseVariableEnumerationType(variable, this.enumerations);
+                }
 
-                    // false makes getEnumItem search the regular enumerations and return null for
-                    // an unknown code instead of adding a placeholder.
-                    this.parseVariableTypeAndValue(variable, valueArray, false);
-                }
-                catch
-                {
-                    throw;
-                }
+                // false makes getEnumItem search the regular enumerations and return null for an
+                // unknown code instead of adding a placeholder.
+                this.parseVariableTypeAndValue(variable, valueArray, false);
             }
         }
 
         /// <summary>
         /// Follows the same steps as ParceBytes against the process image. Enum items also come
-        /// from the regular list, and the first failing variable likewise ends the loop and is
-        /// rethrown.
+        /// from the regular list, and the first failing variable likewise ends the loop and reaches
+        /// the caller.
         /// </summary>
         private void ParceProcessBytes(IModbusCommand command, List<Variable> variables)
         {
@@ -1129,20 +1117,13 @@ namespace ModbusSolution.Model.VariableModel
 
             foreach (Variable variable in variables)
             {
-                try
+                byte[] valueArray = VariableHelper.FindVariableValue(variable, this.processValues.ToArray());
+                if (variable.EnumType != null)
                 {
-                    byte[] valueArray = VariableHelper.FindVariableValue(variable, this.processValues.ToArray());
-                    if (variable.EnumType != null)
-                    {
-                        this.parseVariableEnumerationType(variable, this.enumerations);
-                    }
+                    this.parseVariableEnumerationType(variable, this.enumerations);
+                }
 
-                    this.parseVariableTypeAndValue(variable, valueArray, false);
-                }
-                catch
-                {
-                    throw;
-                }
+                this.parseVariableTypeAndValue(variable, valueArray, false);
             }
         }
         /// <summary>
@@ -1234,12 +1215,12 @@ namespace ModbusSolution.Model.VariableModel
         /// <summary>
         /// Reads one table block, decodes the whole specification catalogue against the updated
         /// image (not just the variables inside the block), then raises AllVariablesUpdated. Block
-        /// modes fall outside the pause in SetAdressForSingleRegister, so block reads follow one
+        /// modes fall outside the pause in SendReadCommand, so block reads follow one
         /// another without waiting.
         /// </summary>
         private void ReadAllVariables(CommandSendingMode mode)
         {
-            IModbusCommand command = SetAdressForSingleRegister(mode, fragmentOfData[mode].Command, fragmentOfData[mode].StartAddr, fragmentOfData[mode].NumOfRegs);
+            IModbusCommand command = SendReadCommand(mode, fragmentOfData[mode].Command, fragmentOfData[mode].StartAddr, fragmentOfData[mode].NumOfRegs);
             this.ParceBytes(command, this.specificationVariables);
             if (this.AllVariablesUpdated != null)
             {
@@ -1253,7 +1234,7 @@ namespace ModbusSolution.Model.VariableModel
         /// </summary>
         private void ReadSomeProcessVariables(CommandSendingMode mode, List<Variable> processVariables)
         {
-            IModbusCommand command = SetAdressForSingleRegister(mode, fragmentOfData[mode].Command, fragmentOfData[mode].StartAddr, fragmentOfData[mode].NumOfRegs);
+            IModbusCommand command = SendReadCommand(mode, fragmentOfData[mode].Command, fragmentOfData[mode].StartAddr, fragmentOfData[mode].NumOfRegs);
             this.ParceProcessBytes(command, processVariables);
             this.responseLogger.Error("Прочитаны переменные процесса");
             if (this.ProcessVariablesUpdated != null)
@@ -1500,7 +1481,7 @@ namespace ModbusSolution.Model.VariableModel
         /// single-variable modes None and ReadInputRegisters: 100 ms for models 370 and 360, 60 ms
         /// for 300, 305 and 390, and none for block modes or other models.
         /// </summary>
-        private IModbusCommand SetAdressForSingleRegister(CommandSendingMode mode, byte cmd, ushort startAddr, byte numOfRegs)
+        private IModbusCommand SendReadCommand(CommandSendingMode mode, byte cmd, ushort startAddr, byte numOfRegs)
         {
             IModbusCommand command = new ModbusCommand(
                                      cmd,
@@ -1578,11 +1559,11 @@ namespace ModbusSolution.Model.VariableModel
             byte howManyRegs = byte.Parse(Math.Ceiling(variable.CountOfRegisters).ToString());
 
             // Чтение конкретных регистров (из специф пространства)
-            IModbusCommand command = this.SetAdressForSingleRegister(mode, cmd, fromWhichReg, howManyRegs);
+            IModbusCommand command = this.SendReadCommand(mode, cmd, fromWhichReg, howManyRegs);
 
             // The image follows mode, not cmd. A function-4 read through another mode would still
             // be written into the specification image.
-            Action<IModbusCommand> action = mode == CommandSendingMode.ReadInputRegisters ? (Action<IModbusCommand>)((IModbusCommand c) => this.ParceProcessBytes(c, currentVariable)) : (Action<IModbusCommand>)((IModbusCommand c) => this.ParceBytes(c, currentVariable));
+            Action<IModbusCommand> action = mode == CommandSendingMode.ReadInputRegisters ? c => this.ParceProcessBytes(c, currentVariable) : c => this.ParceBytes(c, currentVariable);
 
             action(command);
 
@@ -1638,7 +1619,7 @@ namespace ModbusSolution.Model.VariableModel
 
                 this.commandSenderModbus.Send(command);
                 // This fixed pause is used here instead of the model-dependent one in
-                // SetAdressForSingleRegister, because this read doesn't go through that method.
+                // SendReadCommand, because this read doesn't go through that method.
                 Thread.Sleep(50);
             }
             catch (HardwareException ex)
@@ -1717,12 +1698,12 @@ namespace ModbusSolution.Model.VariableModel
                 this.commandSenderModbus.Send(command);
                 // A 60 ms pause follows every successful write from this method, whatever the
                 // model.
-                System.Threading.Thread.Sleep(60);
+                Thread.Sleep(60);
             }
             catch (HardwareException ex)
             {
                 var modelEx = new ModelException(
-                    string.Format(Localization.strErrorDuringWritingDataToDevice, string.Join(", ", variablesToChange.Select(b => b)), ex.Message, ex),
+                    string.Format(Localization.strErrorDuringWritingDataToDevice, string.Join(", ", variablesToChange), ex.Message, ex),
                     ex);
 
                 if (ex.Data.Contains(true))
@@ -1761,8 +1742,6 @@ namespace ModbusSolution.Model.VariableModel
                 {
                     this.responseLogger.Error(string.Format("Записана переменная: {0}", x));
                 }
-
-                return;
             });
         }
 
@@ -1788,31 +1767,30 @@ namespace ModbusSolution.Model.VariableModel
             // iter indexes valuesToWrite and advances only when bytes are added, so there are
             // fewer values than variables whenever discrete pairs occur.
             int iter = 0;
-            bool doing = false;
+            bool isSecondOfPair = false;
 
             // Discrete variables (below half a register) are paired. The first of each pair only
-            // flips doing; the second converts the next value using its own metadata. For example,
-            // four variables of 0.25 give 1 register and consume two values, one for the 2nd and
-            // one for the 4th; two variables of 2 registers give 4 registers and two values.
+            // flips isSecondOfPair; the second converts the next value using its own metadata. For
+            // example, four variables of 0.25 give 1 register and consume two values, one for the
+            // 2nd and one for the 4th; two variables of 2 registers give 4 registers and two values.
             foreach (Variable var in variablesToChange)
             {
-                // The count goes through its text form into a float and is added to the register
-                // total before the discrete test.
-                float support = float.Parse(var.CountOfRegisters.ToString());
-                howManyRegs += support;
+                // The count is added to the register total before the discrete test.
+                float countOfRegisters = var.CountOfRegisters;
+                howManyRegs += countOfRegisters;
 
                 // Когда регистры дискретные
-                if (support < 0.5)
+                if (countOfRegisters < 0.5)
                 {
                     // Два дискретных регистра опрашиваются одновременно (assumption: по четное кол-во дискретных регистров)
-                    if (doing) // Если обработан элемент в четной ячейке
+                    if (isSecondOfPair) // Если обработан элемент в четной ячейке
                     {
                         byte[] convertedBytes = VariableHelper.ValueToBytes(valuesToWrite[iter], var, this.FloatFormat);
                         preparedValueArray.AddRange(convertedBytes);
                         iter++;
                     }
 
-                    doing = !doing; // прибавляем true, т.е. false переходит в true и наоборот.
+                    isSecondOfPair = !isSecondOfPair; // прибавляем true, т.е. false переходит в true и наоборот.
                 }
                 else // Когда не дискретные регистры
                 {
@@ -1868,8 +1846,6 @@ namespace ModbusSolution.Model.VariableModel
                 {
                     this.responseLogger.Error(string.Format("Записана переменная: {0}", x.Name));
                 }
-
-                return;
             });
         }
 
@@ -1906,12 +1882,12 @@ namespace ModbusSolution.Model.VariableModel
                 this.IsCommunicating = true;
 
                 this.commandSenderModbus.Send(commandForWrite);
-                System.Threading.Thread.Sleep(100);
+                Thread.Sleep(100);
             }
             catch (HardwareException ex)
             {
                 var modelEx = new ModelException(
-                    string.Format(Localization.strErrorDuringWritingDataToDevice, string.Join(", ", variablesToChange.Select(b => b)), ex.Message, ex),
+                    string.Format(Localization.strErrorDuringWritingDataToDevice, string.Join(", ", variablesToChange), ex.Message, ex),
                     ex);
 
                 if (ex.Data.Contains(true))
@@ -1933,8 +1909,6 @@ namespace ModbusSolution.Model.VariableModel
                                           {
                                               this.responseLogger.Error(string.Format("Записана переменная: {0}", x));
                                           }
-
-                                          return;
                                       });
         }
         /// <summary>
@@ -1968,12 +1942,12 @@ namespace ModbusSolution.Model.VariableModel
                 this.IsCommunicating = true;
 
                 this.commandSenderModbus.Send(commandForWrite);
-                System.Threading.Thread.Sleep(100);
+                Thread.Sleep(100);
             }
             catch (HardwareException ex)
             {
                 var modelEx = new ModelException(
-                    string.Format(Localization.strErrorDuringWritingDataToDevice, string.Join(", ", variablesToChange.Select(b => b)), ex.Message, ex),
+                    string.Format(Localization.strErrorDuringWritingDataToDevice, string.Join(", ", variablesToChange), ex.Message, ex),
                     ex);
 
                 if (ex.Data.Contains(true))
@@ -1995,8 +1969,6 @@ namespace ModbusSolution.Model.VariableModel
                 {
                     this.responseLogger.Error(string.Format("Записана переменная: {0}", x));
                 }
-
-                return;
             });
         }
 
@@ -2012,9 +1984,9 @@ namespace ModbusSolution.Model.VariableModel
             // then replaces it.
             this.transmitterErrors.Clear();
 
-            Variable error = (this.Model == 390) ? this.GetVariable("Ошибки") : this.GetVariable("Ошибки");
+            Variable error = this.GetVariable("Ошибки");
 
-            Variable warning = (this.Model == 390) ? this.GetVariable("Предупреждения") : this.GetVariable("Предупреждения");
+            Variable warning = this.GetVariable("Предупреждения");
             this.ReadVariable(error);
             this.ReadVariable(warning);
 
@@ -2023,9 +1995,9 @@ namespace ModbusSolution.Model.VariableModel
             this.transmitterErrors = this.Model == 390 ? this.refreshTransmitterErrorsM390() : this.refreshTransmitterErrors();
 
             this.statusLogger.Error(this.transmitterErrors.Count > 0 ? "В датчике обнаружены ошибки" : "В датчике ошибок не обнаружено");
-            foreach (string warning1 in this.transmitterErrors)
+            foreach (string message in this.transmitterErrors)
             {
-                this.statusLogger.Error(warning1);
+                this.statusLogger.Error(message);
             }
         }
 
@@ -2063,10 +2035,10 @@ namespace ModbusSolution.Model.VariableModel
             };
             foreach (string name in names)
             {
-                var var = this.GetVariable(name);
+                var alarm = this.GetVariable(name);
                 // Casts Value to EnumItem, so an alarm that was never decoded (null value) or
                 // whose name is missing throws here.
-                var b = Convert.ToByte(((EnumItem)var.Value).EnumValue);
+                var b = Convert.ToByte(((EnumItem)alarm.Value).EnumValue);
                 if (b != 0)
                 {
                     errors.Add(ModbusNamesM370.Errors[index]);
@@ -2133,11 +2105,11 @@ namespace ModbusSolution.Model.VariableModel
             }
 
             // Удаляем из диспарити сумму
-            foreach (string rigPerem in namesOfVariablesToChange)
+            foreach (string name in namesOfVariablesToChange)
             {
-                foreach (Variable boevPer in allRelatedVariables)
+                foreach (Variable relatedVariable in allRelatedVariables)
                 {
-                    if (rigPerem == boevPer.Name)
+                    if (name == relatedVariable.Name)
                     {
                         // A name listed twice subtracts twice, so duplicates can offset a missing
                         // member.
@@ -2670,9 +2642,7 @@ namespace ModbusSolution.Model.VariableModel
         /// </summary>
         private EnumItem getEnumItem(Enumeration enumeration, byte value)
         {
-            List<Enumeration> enums = this.enumerations;
-
-            return enums.Find(x => enumeration.Name == x.Name).EnumItems.ToList().Find(x => x.EnumValue == value);
+            return this.enumerations.Find(x => enumeration.Name == x.Name).EnumItems.ToList().Find(x => x.EnumValue == value);
         }
     }
 }
