@@ -263,7 +263,7 @@ namespace ModbusSolution.Model.VariableModel
                         // leak into this one.
                         int intModel = -1;
                         UInt16 subModel = 0xFFFF;
-                        bool keyToFoundTransmitter = false;
+                        bool transmitterIsAccepted = false;
 
                         if (token.IsCancellationRequested)
                         {
@@ -282,18 +282,18 @@ namespace ModbusSolution.Model.VariableModel
                             case 305:
                             case 390:
                                 {
-                                    keyToFoundTransmitter = tryToGetIdentVariables(address);
+                                    transmitterIsAccepted = tryToGetIdentVariables(address);
                                     break;
                                 }
                             case 360:
                             case 370:
                                 {
-                                    keyToFoundTransmitter = true;
+                                    transmitterIsAccepted = true;
                                     break;
                                 }
                         }
 
-                        if (keyToFoundTransmitter)
+                        if (transmitterIsAccepted)
                         {
                             ushort id;
                             uint serialNumber;
@@ -333,9 +333,9 @@ namespace ModbusSolution.Model.VariableModel
                                         {
                                             if (subModel <= 30)
                                             {
-                                                var (keyToMove, formatFloat) = GetFloatFormatInFloatValue(address);
+                                                var (formatIsFound, formatFloat) = GetFloatFormatInFloatValue(address);
 
-                                                if (keyToMove)
+                                                if (formatIsFound)
                                                 {
                                                     floatFmt = formatFloat;
                                                 }
@@ -356,7 +356,7 @@ namespace ModbusSolution.Model.VariableModel
                             // parity codes in force when it answered, so selecting it later can
                             // restore them.
                             var currentTransmitter = new Transmitter(serialPort, address, intSpeed, intParity, id, serialNumber, floatFmt,
-                                                        statusLogger, responseLogger, Convert.ToUInt16(subModel));
+                                                        statusLogger, responseLogger, subModel);
 
                             ((ICollection<Transmitter>)connectedTransmitters).Add(currentTransmitter);
 
@@ -505,7 +505,7 @@ namespace ModbusSolution.Model.VariableModel
         {
             if (settings.EndPoolAddress < settings.StartPoolAddress)
             {
-                throw new ModelException(string.Format(Localization.strWrongAddressRange));
+                throw new ModelException(Localization.strWrongAddressRange);
             }
 
             List<byte> addresses = new List<byte>();
@@ -553,7 +553,7 @@ namespace ModbusSolution.Model.VariableModel
                     // Cuts this variable's bytes out of the 24-byte buffer using the variable's
                     // own specification.
                     byte[] identVal = VariableHelper.FindVariableValue(identVar, valuesForIdentVariables.ToArray());
-                    ModbusType modBustype;
+                    ModbusType modbusType;
 
                     if (identVar.EnumType != null)
                     {
@@ -565,9 +565,9 @@ namespace ModbusSolution.Model.VariableModel
                         }
                     }
 
-                    if (VariableHelper.TryParseModbusType(identVar.Type, out modBustype))
+                    if (VariableHelper.TryParseModbusType(identVar.Type, out modbusType))
                     {
-                        identVar.TypeInfo = modBustype;
+                        identVar.TypeInfo = modbusType;
                         // Decoded with the fixed "0,1,2,3" order. Enum and FloatToByte types are
                         // then mapped to an EnumItem through the enumeration resolved just above;
                         // other types keep the raw decoded value.
@@ -599,9 +599,9 @@ namespace ModbusSolution.Model.VariableModel
         private (int intModel, UInt16 subModel) tryToGetModelAndSubModel(byte address)
         {
             var identVar = getVariable("Идентификатор");
-            byte reqBytes = 3;
+            byte function = 3;
             CommandSendingMode commandSendingMode = CommandSendingMode.Reverse;
-            IModbusCommand modbusCmd = new ModbusCommand(reqBytes, commandSendingMode, 0x0000, 1, address);
+            IModbusCommand modbusCmd = new ModbusCommand(function, commandSendingMode, 0x0000, 1, address);
 
             try
             {
@@ -612,7 +612,7 @@ namespace ModbusSolution.Model.VariableModel
             catch (System.Exception)
             {
                 identVar = SpecLoad.Variables[DeviceModel.GetNumOfEnum(DeviceModel.Model.M360)].Find(x => x.Name == "Модель преобразователя");
-                modbusCmd = new ModbusCommand(reqBytes, commandSendingMode, 0x05CA, 2, address);
+                modbusCmd = new ModbusCommand(function, commandSendingMode, 0x05CA, 2, address);
 
                 try
                 {
@@ -638,11 +638,11 @@ namespace ModbusSolution.Model.VariableModel
                     bytesDataValue[index] = modbusCmd.ResponseData[index];
                 }
 
-                ModbusType modBustype;
+                ModbusType modbusType;
 
-                if (VariableHelper.TryParseModbusType(identVar.Type, out modBustype))
+                if (VariableHelper.TryParseModbusType(identVar.Type, out modbusType))
                 {
-                    identVar.TypeInfo = modBustype;
+                    identVar.TypeInfo = modbusType;
 
                     int model = -1;
 
@@ -712,9 +712,9 @@ namespace ModbusSolution.Model.VariableModel
         private (bool, string) GetFloatFormatInFloatValue(byte address)
         {
             var identVar = SpecLoad.Variables[DeviceModel.GetNumOfEnum(DeviceModel.Model.M295)].Find(x => x.Name == "Калиброванное значение токового выхода при 20 мА");
-            byte reqBytes = 3;
+            byte function = 3;
             CommandSendingMode commandSendingMode = CommandSendingMode.Reverse;
-            IModbusCommand modbusCmd = new ModbusCommand(reqBytes, commandSendingMode, 0x044C, 2, address);
+            IModbusCommand modbusCmd = new ModbusCommand(function, commandSendingMode, 0x044C, 2, address);
 
             try
             {
@@ -762,7 +762,7 @@ namespace ModbusSolution.Model.VariableModel
         {
             Variable identVar = null;
             IModbusCommand modbusCmd;
-            byte reqBytes = 3;
+            byte function = 3;
             CommandSendingMode commandSendingMode = CommandSendingMode.Reverse;
 
             identVar = submodel == 2202 ? SpecLoad.Variables[DeviceModel.GetNumOfEnum(DeviceModel.Model.M360)].Find(x => x.Name == "Серийный номер преобразователя") :
@@ -770,7 +770,7 @@ namespace ModbusSolution.Model.VariableModel
 
             try
             {
-                modbusCmd = new ModbusCommand(reqBytes, commandSendingMode, 0x04D8, 2, address);
+                modbusCmd = new ModbusCommand(function, commandSendingMode, 0x04D8, 2, address);
                 commandSenderModbus.Send(modbusCmd);
             }
             catch (System.Exception)
@@ -787,11 +787,11 @@ namespace ModbusSolution.Model.VariableModel
                     bytesDataValue[index] = modbusCmd.ResponseData[index];
                 }
 
-                ModbusType modBustype;
+                ModbusType modbusType;
 
-                if (VariableHelper.TryParseModbusType(identVar.Type, out modBustype))
+                if (VariableHelper.TryParseModbusType(identVar.Type, out modbusType))
                 {
-                    identVar.TypeInfo = modBustype;
+                    identVar.TypeInfo = modbusType;
 
                     return Convert.ToInt32(VariableHelper.BytesToValue(bytesDataValue, identVar, floatFormat));
                 }
@@ -974,10 +974,7 @@ namespace ModbusSolution.Model.VariableModel
         /// </summary>
         public static string ReplacingCommaOnDot(string inputString)
         {
-            string newStr = null;
-            (inputString.Contains(',') ? (Action)(() => { newStr = inputString.Replace(',', '.'); }) : () => { newStr = inputString; })();
-
-            return newStr;
+            return inputString.Contains(',') ? inputString.Replace(',', '.') : inputString;
         }
     }
 }
