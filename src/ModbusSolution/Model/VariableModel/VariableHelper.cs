@@ -188,7 +188,7 @@ namespace ModbusSolution.Model.VariableModel
             // No word reordering is applied here: the reversed four bytes are read directly.
             // Factor is rounded to a whole uint before multiplying, e.g. "2.5" becomes 2 (round
             // half to even) and "0.5" or less becomes 0.
-            result = Convert.ToUInt32(BitConverter.ToUInt32(value, 0)) * Convert.ToUInt32(float.Parse(variable.Factor, new CultureInfo("en-US", false)));
+            result = BitConverter.ToUInt32(value, 0) * Convert.ToUInt32(float.Parse(variable.Factor, new CultureInfo("en-US", false)));
             break;
           case ModbusType.UShort:
             // Factor is always parsed with en-US culture, so it must use a dot as the decimal
@@ -360,12 +360,12 @@ namespace ModbusSolution.Model.VariableModel
             // The value is converted to a uint and divided, with integer division, by Factor
             // rounded to a whole number; e.g. 1005 with factor "10" gives 100. A factor that
             // rounds to 0 makes the division throw DivideByZeroException.
-            result = SwapBytes(BitConverter.GetBytes(Convert.ToUInt32(Convert.ToUInt32(value) / Convert.ToUInt32(float.Parse(variable.Factor, new CultureInfo("en-US", false))))), floatFormat);
+            result = SwapBytes(BitConverter.GetBytes(Convert.ToUInt32(value) / Convert.ToUInt32(float.Parse(variable.Factor, new CultureInfo("en-US", false)))), floatFormat);
             break;
           case ModbusType.SameAsUInt:
             // Unlike UInt, no SwapBytes step is applied; only the final reversal below applies,
             // which mirrors how BytesToValue reads SameAsUInt.
-            result = BitConverter.GetBytes(Convert.ToUInt32(Convert.ToUInt32(value) / Convert.ToUInt32(float.Parse(variable.Factor, new CultureInfo("en-US", false)))));
+            result = BitConverter.GetBytes(Convert.ToUInt32(value) / Convert.ToUInt32(float.Parse(variable.Factor, new CultureInfo("en-US", false))));
             break;
           case ModbusType.UShort:
             // The value is rounded to a ushort before dividing, and the quotient is rounded again;
@@ -405,8 +405,7 @@ namespace ModbusSolution.Model.VariableModel
           case ModbusType.Byte:
             // Divides by Factor and rounds to the nearest byte, e.g. 10 with factor "0.5" gives
             // 20.
-            byte temp = Convert.ToByte(Convert.ToByte(value) / float.Parse(variable.Factor, new CultureInfo("en-US", false)));
-            result = new byte[] { temp };
+            result = new byte[] { Convert.ToByte(Convert.ToByte(value) / float.Parse(variable.Factor, new CultureInfo("en-US", false))) };
             break;
           case ModbusType.ByteToFloat:
             // Divides by Factor and rounds to the nearest byte, e.g. 5.0 with factor "0.5" gives
@@ -417,14 +416,13 @@ namespace ModbusSolution.Model.VariableModel
           case ModbusType.FloatToByte:
             // Float and FloatToByte share this path. After dividing by Factor, factory variables
             // keep BitConverter's host order and all others get the floatFormat reordering.
-            Single floatValue = Convert.ToSingle(Convert.ToSingle(value) / float.Parse(variable.Factor, new CultureInfo("en-US", false)));
+            Single floatValue = Convert.ToSingle(value) / float.Parse(variable.Factor, new CultureInfo("en-US", false));
             if (variable.IsFactoryVariable)
             {
               result = BitConverter.GetBytes(floatValue);
             }
             else
             {
-              result = new byte[4];
               result = SwapBytes(BitConverter.GetBytes(floatValue), floatFormat);
             }
             break;
@@ -680,7 +678,7 @@ namespace ModbusSolution.Model.VariableModel
     public static int CalculateTotalDelay(ExchangeSpeed speed, uint additionalDelay)
     {
       //additionalDelay - дополнительная задержка в секунду.
-      additionalDelay /= (uint)1000;
+      additionalDelay /= 1000;
       // additionalDelay is divided by 1000 with integer truncation (2500 becomes 2, 999 becomes
       // 0), then each speed adds its own figure and rounds up; that sum is returned. Speeds other
       // than the six listed throw ModelException.
@@ -955,49 +953,43 @@ namespace ModbusSolution.Model.VariableModel
       Contract.Requires<ArgumentNullException>(enumName != null, "variable shouldn't be null");
       Contract.Requires<ArgumentNullException>(enumerationsList != null, "value shouldn't be null");
 
-      bool result = false;
-      enumeration = null;
-
       // Returns the first enumeration whose Name equals enumName by an ordinal, case-sensitive
       // comparison. With no match, enumeration is null and the result is false.
-      enumeration = enumerationsList.Find((x) => { return enumName == x.Name; });
+      enumeration = enumerationsList.Find(x => enumName == x.Name);
 
-      if (enumeration != null)
-        result = true;
-
-      return result;
+      return enumeration != null;
     }
     /// <summary>
     /// Метод проверяет вводимые значения диапазона
     /// </summary>
-    /// <param name="varName"></param>
+    /// <param name="variable"></param>
     /// <param name="checkedValue"></param>
     /// <returns>Результат поиска совпадения</returns>
-    public static bool CheckAndParceValue(Variable varName, string checkedValue)
+    public static bool CheckAndParceValue(Variable variable, string checkedValue)
     {
       // Returns true when checkedValue, rounded to Factor's precision, lies in the inclusive range
       // min to max, and throws ArgumentException when checkedValue is not a number.
       IFormatProvider formatterUs = System.Globalization.CultureInfo.InvariantCulture.NumberFormat;
       Double min, max;
       Double factor = 1;
-      if (varName.TypeInfo == ModbusType.UShortToFloatBasedOnNomDiameter)
+      if (variable.TypeInfo == ModbusType.UShortToFloatBasedOnNomDiameter)
       {
           // For nominal-diameter variables the limits are formatted and parsed back with the
           // current culture, and factor stays 1, so no rounding is applied below.
-          min = double.Parse(varName.MinValueInfo.ToString(), CultureInfo.CurrentCulture.NumberFormat);
-          max = double.Parse(varName.MaxValueInfo.ToString(), CultureInfo.CurrentCulture.NumberFormat);
+          min = double.Parse(variable.MinValueInfo.ToString(), CultureInfo.CurrentCulture.NumberFormat);
+          max = double.Parse(variable.MaxValueInfo.ToString(), CultureInfo.CurrentCulture.NumberFormat);
       }
       else
       { 
         // Other variables that lack MinValue or MaxValue have no range, so any input passes, even
         // text that is not a number.
-        if (varName.MinValue == null || varName.MaxValue == null) return true;
+        if (variable.MinValue == null || variable.MaxValue == null) return true;
           // Limits and Factor are stored with invariant formatting, e.g. "0.5", whereas the user's
           // input below is parsed with the current culture, so "0,5" is accepted where that
           // culture uses a comma.
-          min = Convert.ToDouble(Double.Parse(varName.MinValue, formatterUs));
-          max = Convert.ToDouble(Double.Parse(varName.MaxValue, formatterUs));
-          factor = Convert.ToDouble(Double.Parse(varName.Factor, formatterUs));
+          min = Double.Parse(variable.MinValue, formatterUs);
+          max = Double.Parse(variable.MaxValue, formatterUs);
+          factor = Double.Parse(variable.Factor, formatterUs);
       }
       
       int digitsInDecPart;
@@ -1006,7 +998,7 @@ namespace ModbusSolution.Model.VariableModel
       {
         if (factor != 1)
         {
-          digitsInDecPart = varName.TypeInfo == ModbusType.UShortToFloatBasedOnNomDiameter ? GetDecimalDigitsCount(max) : GetDecimalDigitsCount(factor);
+          digitsInDecPart = variable.TypeInfo == ModbusType.UShortToFloatBasedOnNomDiameter ? GetDecimalDigitsCount(max) : GetDecimalDigitsCount(factor);
           // Input with more decimals than Factor is rounded, half to even, to Factor's precision;
           // e.g. factor "0.01" allows 2 decimals, and 12.346 becomes 12.35.
           currValue = GetDecimalDigitsCount(currValue) > digitsInDecPart ? Math.Round(currValue, digitsInDecPart) : currValue;
