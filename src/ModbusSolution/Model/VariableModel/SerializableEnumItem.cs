@@ -83,21 +83,15 @@ namespace ModbusSolution.Model.VariableModel
             reader.ReadStartElement(this.NameTagName);
             // The string serializer reads its own inner element, which WriteXml's matching
             // serializer wrote inside the Name element.
-            string name = (string) stringSerializer.Deserialize(reader);
-
-            this.Name = name;
+            this.Name = (string)stringSerializer.Deserialize(reader);
             reader.ReadEndElement();
 
             reader.ReadStartElement(this.IsDecimalTagName);
-            bool isDecimal = (bool)boolSerializer.Deserialize(reader);
-
-            this.IsDecimal = isDecimal;
+            this.IsDecimal = (bool)boolSerializer.Deserialize(reader);
             reader.ReadEndElement();
 
             reader.ReadStartElement(this.ValueTagName);
-            uint value = (uint)uintSerializer.Deserialize(reader);
-
-            this.Value = value;
+            this.Value = (uint)uintSerializer.Deserialize(reader);
             reader.ReadEndElement();
 
             // The first call closes the Enum element and the second closes the caller's wrapper,

@@ -45,30 +45,30 @@ namespace ModbusSolution.Model.VariableModel
 				string toReturn = "No eeprom address for this variable. Correct specification";
 				if (this.IsFactoryVariable)
 				{
-					int temp;
-					// Drops the first character and parses the rest as hex. If parsing fails, temp
-					// stays 0 and yields "0x00". For example, a remainder of "0A" gives 10.
-					int.TryParse(this.RegisterAddress.Remove(0, 1), NumberStyles.HexNumber, CultureInfo.CurrentCulture, out temp);
+					int register;
+					// Drops the first character and parses the rest as hex. If parsing fails,
+					// register stays 0 and yields "0x00". For example, a remainder of "0A" gives 10.
+					int.TryParse(this.RegisterAddress.Remove(0, 1), NumberStyles.HexNumber, CultureInfo.CurrentCulture, out register);
 
-					// Register words hold two bytes, so the address is doubled. With temp 10,
+					// Register words hold two bytes, so the address is doubled. With register 10,
 					// offset 2 gives 0x14 and offset 1 gives 0x15. A Byte with any other offset
 					// keeps the fallback message.
 					if (this.TypeInfo == ModbusType.Byte)
 					{
 						if (this.ValueOffSet == 2)
 						{
-							toReturn = $"0x{temp * 2:X2}";
+							toReturn = $"0x{register * 2:X2}";
 						}
 						else if (this.ValueOffSet == 1)
 						{
-							toReturn = $"0x{temp * 2 + 1:X2}";
+							toReturn = $"0x{register * 2 + 1:X2}";
 						}
 					}
 					else
 					{
-						// Non-byte types always start at the even byte, so temp 10 gives 0x14. X2
+						// Non-byte types always start at the even byte, so register 10 gives 0x14. X2
 						// pads to at least two digits.
-						toReturn = $"0x{temp * 2:X2}";
+						toReturn = $"0x{register * 2:X2}";
 					}
 				}
 				return toReturn;
