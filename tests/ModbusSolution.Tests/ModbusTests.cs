@@ -1,7 +1,7 @@
 /*
- * The Modbus RTU master's error paths (issue "Modbus RTU master"), through a Transmitter whose
- * line ends in a scripted peer that answers one request as a test tells it: each failure of the
- * exchange surfaces as the ModelException that Transmitter makes of it.
+ * The Modbus RTU master's error paths, through a Transmitter whose line ends in a scripted peer
+ * that answers one request as a test tells it: each failure of the exchange surfaces as the
+ * ModelException that Transmitter makes of it.
  */
 using System;
 using System.IO;

@@ -1,6 +1,6 @@
 /*
- * Jobs 9 to 12 without a line: nominal-diameter scaling, a variable's description, an enumeration
- * item's XML round trip, the specification tables, and contract checks.
+ * Without a line: nominal-diameter scaling, a variable's description, an enumeration item's XML
+ * round trip, the specification tables, and contract checks.
  */
 using System;
 using System.IO;

@@ -1,6 +1,6 @@
 /*
- * Jobs 3 to 5: each family's whole read and process read, and single reads, decode the named
- * variables to the values that the stand-in transmitters hold (stubs/TransmitterDevice/bus.txt).
+ * Each family's whole read and process read, and single reads, decode the named variables to the
+ * values that the stand-in transmitters hold (stubs/TransmitterDevice/bus.txt).
  */
 using ModbusSolution.Model.VariableModel;
 using Xunit;

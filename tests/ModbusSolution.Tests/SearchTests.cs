@@ -1,6 +1,5 @@
 /*
- * Jobs 1 and 2: searching the stand-in bus, its errors and cancellation, and selecting a found
- * transmitter.
+ * Searching the stand-in bus, its errors and cancellation, and selecting a found transmitter.
  */
 using System;
 using System.Collections.Generic;

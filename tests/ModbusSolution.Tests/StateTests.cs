@@ -1,5 +1,5 @@
 /*
- * Job 7: each state check gives the messages that the stand-in's status registers call for.
+ * Each state check gives the messages that the stand-in's status registers call for.
  */
 using System.Linq;
 using ModbusSolution.CrosscuttingConcerns;

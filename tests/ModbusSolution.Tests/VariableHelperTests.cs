@@ -1,5 +1,5 @@
 /*
- * Job 8: VariableHelper's conversions and checks, without a line.
+ * VariableHelper's conversions and checks, without a line.
  */
 using System;
 using System.Globalization;

@@ -1,6 +1,5 @@
 /*
- * Job 6: writes to the stand-in transmitters, read back; and the refusal of a group named
- * incompletely.
+ * Writes to the stand-in transmitters, read back; and the refusal of a group named incompletely.
  */
 using System.Collections.Generic;
 using ModbusSolution.CrosscuttingConcerns;
